@@ -1,6 +1,5 @@
 #region
 
-using Pelletra.Assweb.Core.Cryptography.Signature;
 using Newtonsoft.Json;
 using System;
 using System.IO;
@@ -81,13 +80,13 @@ namespace Pelletra.Assweb.Core.Cryptography
         {
             get
             {
-                return (IsEncodable) ? Internals.Encodable.Encode(Encoding.Unicode.GetString(Data.RawData)) : null;
+                return (IsEncodable) ? Encodable.Encode(Encoding.Unicode.GetString(Data.RawData)) : null;
             }
             set
             {
                 if (string.IsNullOrEmpty(value) == false)
                 {
-                    Data = new X509Certificate2(Encoding.Unicode.GetBytes(Internals.Encodable.Decode<string>(value)));
+                    Data = new X509Certificate2(Encoding.Unicode.GetBytes(Encodable.Decode<string>(value)));
                 }
             }
         }
@@ -144,7 +143,7 @@ namespace Pelletra.Assweb.Core.Cryptography
         /// <param name="password">Senha de acesso do certificado</param>
         public void Load(string file, string password)
         {
-            X509Certificate2 certificate = new X509Certificate2();
+            X509Certificate2 certificate;
 
             if (!System.IO.File.Exists(file))
             {
@@ -152,7 +151,7 @@ namespace Pelletra.Assweb.Core.Cryptography
             }
             try
             {
-                certificate.Import(System.IO.File.ReadAllBytes(file), password, X509KeyStorageFlags.Exportable);
+                certificate = new X509Certificate2(System.IO.File.ReadAllBytes(file), password, X509KeyStorageFlags.Exportable);
             }
             catch
             {

@@ -15,7 +15,9 @@ namespace Pelletra.Assweb.Core.DataContent
             set
             {
                 _token = value;
-                Details = DataContent.Details.Decode(_token);
+                // O binder do Nancy 1 copia também o token vazio de um conteúdo sem token: fica para o Validate (código 6)
+                if (!string.IsNullOrEmpty(_token))
+                    Details = DataContent.Details.Decode(_token);
             }
         }
 

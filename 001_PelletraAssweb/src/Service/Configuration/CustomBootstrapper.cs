@@ -18,7 +18,7 @@ namespace Pelletra.Assweb.Service.Configuration
             pipelines.OnError.AddItemToEndOfPipeline((c, e) => OnError(c, e, negotiator));
         }
 
-        protected object OnError(NancyContext context, Exception error, IResponseNegotiator negotiator)
+        protected Response OnError(NancyContext context, Exception error, IResponseNegotiator negotiator)
         {
             Dictionary<string, object> responses = new Dictionary<string, object>();
 

@@ -15,35 +15,30 @@ namespace Pelletra.Assweb.Service.Module
     {
         public DefaultModule() : base("/assweb")
         {
-            Get("/version", param =>
+            Get["/version"] = param =>
                 {
                     return GetVersion();
-                }
-            );
+                };
 
-            Get("/certificates", param =>
+            Get["/certificates"] = param =>
                 {
                     return GetCertificate(param);
-                }
-            );
+                };
 
-            Get("/certificate/{id?}", param =>
+            Get["/certificate/{id?}"] = param =>
                 {
                     return GetCertificate(param);
-                }
-            );
+                };
 
-            Post("/authenticate", param =>
+            Post["/authenticate"] = param =>
                 {
                     return Authenticate(param);
-                }
-            );
+                };
 
-            Post("/sign", param =>
+            Post["/sign"] = param =>
                 {
                     return Sign(param);
-                }
-            );
+                };
         }
 
         protected object GetVersion()
@@ -142,6 +137,11 @@ namespace Pelletra.Assweb.Service.Module
                         throw exceptions[0].InnerException.InnerException;
                     }
                 }
+            }
+            catch (TargetInvocationException ex) when (ex.GetBaseException() is AsswebException)
+            {
+                // O Nancy 1 não embrulha em ModelBindingException os erros ao ler o corpo JSON
+                throw ex.GetBaseException();
             }
 
             return ret;
