@@ -17,11 +17,15 @@ namespace Pelletra.Assweb.Service
             "http://127.0.0.1:55122"
         };
 
+        static Server()
+        {
+            log4net.Config.BasicConfigurator.Configure();
+        }
+
         public ILog Logger
         {
             get
             {
-                log4net.Config.BasicConfigurator.Configure();
                 ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
                 return log;
