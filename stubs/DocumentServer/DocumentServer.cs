@@ -57,7 +57,7 @@ namespace DocumentServer
                 string name = param.name;
                 string file = Path.Combine(Program.Documents, Path.GetFileName(name));
                 return Response.FromStream(File.OpenRead(file), Pelletra.Assweb.Core.MimeTypes.GetMimeType(name) ?? "application/octet-stream")
-                    .WithHeader("Content-Disposition", $"attachment; filename=\"{name}\"");
+                    .WithHeader("Content-Disposition", $"attachment; filename={name}");
             };
 
             Post["/upload/{name}"] = param =>
@@ -65,11 +65,13 @@ namespace DocumentServer
                 List<string> files = new List<string>();
                 foreach (var file in Request.Files)
                 {
-                    using (FileStream output = File.Create(Path.Combine(Program.Output, Path.GetFileName(file.Name))))
+                    // O Nancy 1 deixa no nome o que vem depois de um filename sem aspas ("; filename*=...")
+                    string name = Path.GetFileName(file.Name.Split(';')[0].Trim('"'));
+                    using (FileStream output = File.Create(Path.Combine(Program.Output, name)))
                     {
                         file.Value.CopyTo(output);
                     }
-                    files.Add(file.Name);
+                    files.Add(name);
                 }
 
                 if (files.Count == 0)
