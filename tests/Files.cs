@@ -19,7 +19,7 @@ namespace Pelletra.Assweb.Tests
         /// <summary>O executável de um projeto, na mesma configuração (Debug/Release) dos testes</summary>
         public static string Program(string project, string exe)
         {
-            string configuration = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Parent.Name;
+            string configuration = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name;
             return Path.Combine(Root, project, "bin", configuration, "net48", exe);
         }
 
