@@ -43,7 +43,7 @@ namespace Pelletra.Assweb.Tests
 
         private static Process Start(string exe, string arguments)
         {
-            return Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" {arguments}") { UseShellExecute = false, RedirectStandardOutput = true });
+            return Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" {arguments}") { UseShellExecute = false });
         }
 
         private void WaitFor(string url)
