@@ -110,6 +110,7 @@ namespace iText.Signatures
             appearance.PreClose(new NullValueDictionary<Sharp.PdfName, int> { [Sharp.PdfName.Contents] = estimatedSize * 2 + 2 });
 
             IDigest digest = DigestUtilities.GetDigest(externalSignature.GetHashAlgorithm());
+            // Em blocos de 8192 bytes: o RangeStream do iTextSharp.LGPLv2.Core falha com o buffer maior do Stream.CopyTo
             byte[] buffer = new byte[8192];
             int read;
             using (Stream range = appearance.RangeStream)
