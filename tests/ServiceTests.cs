@@ -46,7 +46,7 @@ namespace Pelletra.Assweb.Tests
             HttpResponseMessage response = _service.Client.GetAsync(ServiceFixture.Service + "/version").Result;
 
             Assert.Equal("1.0.0.0", (string)JToken.Parse(response.Content.ReadAsStringAsync().Result)["version"]);
-            Assert.Equal("*", response.Headers.GetValues("Access-Control-Allow-Origin").Single());
+            Assert.Equal("http://127.0.0.1:55123", response.Headers.GetValues("Access-Control-Allow-Origin").Single());
             Assert.Equal("atass/1.0", response.Headers.GetValues("Server").Single());
             Assert.Equal("application/json", response.Content.Headers.ContentType.MediaType);
         }

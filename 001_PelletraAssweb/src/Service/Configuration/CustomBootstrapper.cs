@@ -5,11 +5,15 @@ using Nancy.Responses.Negotiation;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 
 namespace Pelletra.Assweb.Service.Configuration
 {
     public class CustomBootstrapper : DefaultNancyBootstrapper
     {
+        // Origem da página web que pode chamar o serviço (App.config)
+        private static readonly string Origin = ConfigurationManager.AppSettings["Origin"];
+
         protected override void RequestStartup(Nancy.TinyIoc.TinyIoCContainer container, Nancy.Bootstrapper.IPipelines pipelines, NancyContext context)
         {
             IResponseNegotiator negotiator = container.Resolve<IResponseNegotiator>();
@@ -28,7 +32,7 @@ namespace Pelletra.Assweb.Service.Configuration
             responses.Add("error", error);
 
             return negotiator.NegotiateResponse(JsonConvert.SerializeObject(responses), context)
-                    .WithHeader("Access-Control-Allow-Origin", "*")
+                    .WithHeader("Access-Control-Allow-Origin", Origin)
                     .WithHeader("Access-Control-Allow-Headers", "Origin, X-Requested-With, Content-Type, Accept")
                     .WithHeader("Access-Control-Allow-Methods", "POST, GET, PUT, DELETE, OPTIONS")
                     .WithHeader("Content-Type", "application/json; charset=utf-8")
@@ -38,7 +42,7 @@ namespace Pelletra.Assweb.Service.Configuration
         protected void AfterRequest(NancyContext context)
         {
             context.Response
-                .WithHeader("Access-Control-Allow-Origin", "*")
+                .WithHeader("Access-Control-Allow-Origin", Origin)
                 .WithHeader("Access-Control-Allow-Headers", "Origin, X-Requested-With, Content-Type, Accept")
                 .WithHeader("Access-Control-Allow-Methods", "POST, GET, PUT, DELETE, OPTIONS")
                 .WithHeader("Content-Type", "application/json; charset=utf-8")
