@@ -1,4 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Security.Cryptography.X509Certificates;
 using Pelletra.Assweb.Core;
 using Pelletra.Assweb.Core.Cryptography;
 using Pelletra.Assweb.Core.DataContent;
@@ -27,6 +32,35 @@ namespace Pelletra.Assweb.Tests
             AssertCode(12, () => new Certificate().Load(Files.Token("outro.pfx"), Files.Password));
             AssertCode(13, () => new Certificate().Load(Files.Token("futuro.pfx"), Files.Password));
             AssertCode(14, () => new Certificate().Load(Files.Token("vencido.pfx"), Files.Password));
+        }
+
+        [Fact]
+        public void RawData_GivesBackTheSameCertificate()
+        {
+            X509Certificate2 data = new X509Certificate2(Files.Token("usuario.cer"));
+
+            Certificate certificate = new Certificate { RawData = new Certificate(data) { IsEncodable = true }.RawData };
+            Assert.Equal(data.RawData, certificate.Data.RawData);
+        }
+
+        [Fact]
+        public void Upload_ErrorStatusWithoutErrorObject_GivesCode4()
+        {
+            using (HttpListener server = new HttpListener())
+            {
+                server.Prefixes.Add("http://127.0.0.1:55124/");
+                server.Start();
+                server.GetContextAsync().ContinueWith(request =>
+                {
+                    request.Result.Response.StatusCode = 500;
+                    using (StreamWriter writer = new StreamWriter(request.Result.Response.OutputStream))
+                        writer.Write("{}");
+                });
+
+                Service service = new Service { Content = new Content { Token = new Details { Upload = "http://127.0.0.1:55124/upload" }.Encode() } };
+                List<ServiceField> fields = new List<ServiceField> { new ServiceField { Name = "file[0]", FileName = "nota.p7s", Content = new ByteArrayContent(new byte[] { 1 }) } };
+                AssertCode(4, () => service.Upload(fields));
+            }
         }
 
         [Fact]

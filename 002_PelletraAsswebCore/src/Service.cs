@@ -40,7 +40,7 @@ namespace Pelletra.Assweb.Core
                 // Pega o nome do arquivo do cabeçalho da resposta do servidor
                 if (response.Content.Headers.ContentDisposition != null && !string.IsNullOrEmpty(response.Content.Headers.ContentDisposition.FileName))
                 {
-                    FileName = response.Content.Headers.ContentDisposition.FileName;
+                    FileName = response.Content.Headers.ContentDisposition.FileName.Trim('"');
                 }
                 else
                 {
@@ -72,6 +72,7 @@ namespace Pelletra.Assweb.Core
         public bool Upload(List<ServiceField> fields)
         {
             JObject data;
+            bool success;
             try
             {
                 var content = new MultipartFormDataContent();
@@ -83,6 +84,7 @@ namespace Pelletra.Assweb.Core
                 _client.DefaultRequestHeaders.Clear();
                 _client.DefaultRequestHeaders.Add("Authorization", "Bearer " + Content.Token);
                 var response = _client.PostAsync(Content.Details.Upload, content).Result;
+                success = response.IsSuccessStatusCode;
 
                 data = (JObject)JsonConvert.DeserializeObject(response.Content.ReadAsStringAsync().Result);
             }
@@ -95,6 +97,10 @@ namespace Pelletra.Assweb.Core
             if (data != null && data["error"] != null && data["error"].HasValues)
             {
                 throw new AsswebException(data["error"]["message"].ToString(), Convert.ToInt32(data["error"]["code"]));
+            }
+            if (!success)
+            {
+                throw new AsswebException("Não foi possível enviar o arquivo assinado", 4);
             }
 
             return true;

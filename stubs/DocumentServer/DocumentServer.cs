@@ -57,7 +57,7 @@ namespace DocumentServer
                 string name = param.name;
                 string file = Path.Combine(Program.Documents, Path.GetFileName(name));
                 return Response.FromStream(File.OpenRead(file), Pelletra.Assweb.Core.MimeTypes.GetMimeType(name) ?? "application/octet-stream")
-                    .WithHeader("Content-Disposition", $"attachment; filename={name}");
+                    .WithHeader("Content-Disposition", $"attachment; filename=\"{name}\"");
             };
 
             Post["/upload/{name}"] = param =>

@@ -80,13 +80,13 @@ namespace Pelletra.Assweb.Core.Cryptography
         {
             get
             {
-                return (IsEncodable) ? Encodable.Encode(Encoding.Unicode.GetString(Data.RawData)) : null;
+                return (IsEncodable) ? Encodable.Encode(Convert.ToBase64String(Data.RawData)) : null;
             }
             set
             {
                 if (string.IsNullOrEmpty(value) == false)
                 {
-                    Data = new X509Certificate2(Encoding.Unicode.GetBytes(Encodable.Decode<string>(value)));
+                    Data = new X509Certificate2(Convert.FromBase64String(Encodable.Decode<string>(value)));
                 }
             }
         }
