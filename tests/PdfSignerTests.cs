@@ -25,6 +25,9 @@ namespace Pelletra.Assweb.Tests
             using (Document document = NewDocument())
             {
                 document.SignPdf(new MemoryStream(pdf));
+                // O arquivo temporário do ChangeSettings (PDF ainda sem assinatura) não fica para trás
+                if (document.PdfSigner.Signatures == 0)
+                    Assert.False(File.Exists(((FileStream)document.PdfSigner.FileIn).Name));
                 return document.PdfSigner.FileOut.ToArray();
             }
         }

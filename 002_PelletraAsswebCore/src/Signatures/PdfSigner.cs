@@ -50,17 +50,22 @@ namespace Pelletra.Assweb.Core.Signatures
         /// </summary>
         public override void Sign()
         {
-            // Cria o objeto responsável por inserir a assinatura no arquivo
-            iText.Signatures.PdfSigner signer = CreateSigner();
+            try
+            {
+                // Cria o objeto responsável por inserir a assinatura no arquivo
+                iText.Signatures.PdfSigner signer = CreateSigner();
 
-            // Cria a assinatura visual
-            CreateSignature(signer);
+                // Cria a assinatura visual
+                CreateSignature(signer);
 
-            // Cria a assinatura criptográfica
-            CreateSign(signer);
-
-            FileIn.Close();
-            FileIn.Dispose();
+                // Cria a assinatura criptográfica
+                CreateSign(signer);
+            }
+            finally
+            {
+                FileIn.Close();
+                FileIn.Dispose();
+            }
         }
 
         /// <summary>
@@ -85,8 +90,8 @@ namespace Pelletra.Assweb.Core.Signatures
                     }
                     FileIn.Close();
 
-                    // Abre o arquivo temporario para ser usado na execução da assinatura
-                    _fileIn = File.Open(tempFile, FileMode.OpenOrCreate);
+                    // Abre o arquivo temporario para ser usado na execução da assinatura (apagado ao ser fechado)
+                    _fileIn = new FileStream(tempFile, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None, 4096, FileOptions.DeleteOnClose);
                 }
             }
             return this;
