@@ -102,7 +102,7 @@ namespace Pelletra.Assweb.Core
             new MimeType { Extension = ".ppsx", Type = "application/vnd.openxmlformats-officedocument.presentationml.slideshow", Description = "Microsoft PowerPoint (OpenXML)" },
             new MimeType { Extension = ".ppam", Type = "application/vnd.ms-powerpoint.addin.macroEnabled.12", Description = "Microsoft PowerPoint" },
             new MimeType { Extension = ".pptm", Type = "application/vnd.ms-powerpoint.presentation.macroEnabled.12", Description = "Microsoft PowerPoint" },
-            new MimeType { Extension = ".potm", Type = "application/vnd.ms-powerpoint.presentation.macroEnabled.12", Description = "Microsoft PowerPoint" },
+            new MimeType { Extension = ".potm", Type = "application/vnd.ms-powerpoint.template.macroEnabled.12", Description = "Microsoft PowerPoint" },
             new MimeType { Extension = ".ppsm", Type = "application/vnd.ms-powerpoint.slideshow.macroEnabled.12", Description = "Microsoft PowerPoint" },
         };
 

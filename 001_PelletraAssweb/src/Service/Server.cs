@@ -34,6 +34,7 @@ namespace Pelletra.Assweb.Service
 
         public void Prepare()
         {
+            _url.Clear();
             Address.ForEach(a => {
                 _url.Add(new Uri(a));
             });
@@ -65,7 +66,7 @@ namespace Pelletra.Assweb.Service
                 }
                 catch (Exception ex)
                 {
-                    Logger.Error(String.Format("Problema ao iniciar o servidor: {0}", ex.Message, ex));
+                    Logger.Error(String.Format("Problema ao iniciar o servidor: {0}", ex.Message), ex);
                 }
 
                 Thread.Sleep(2000);

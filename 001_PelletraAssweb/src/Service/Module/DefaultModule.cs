@@ -100,7 +100,7 @@ namespace Pelletra.Assweb.Service.Module
             {
                 data = this.BindData<Content[]>();
             }
-            catch
+            catch (Exception e) when (!(e is AsswebException))
             {
                 data = new Content[] { this.BindData<Content>() };
             }
@@ -137,6 +137,8 @@ namespace Pelletra.Assweb.Service.Module
                         throw exceptions[0].InnerException.InnerException;
                     }
                 }
+
+                throw;
             }
             catch (TargetInvocationException ex) when (ex.GetBaseException() is AsswebException)
             {
