@@ -26,7 +26,7 @@ namespace Pelletra.Assweb.Tests
         public ServiceFixture()
         {
             _documentServer = Start(Files.Program("stubs/DocumentServer", "DocumentServer.exe"), $"{DocumentServer} \"{Documents}\" \"{Output}\"");
-            _service = Start(Files.Program("001_PelletraAssweb", "Pelletra.Assweb.exe"), "");
+            _service = Start(Files.Program("Pelletra.Assweb", "Pelletra.Assweb.exe"), "");
             WaitFor(Service + "/version");
             WaitFor(DocumentServer + "/token/nenhum");
         }
