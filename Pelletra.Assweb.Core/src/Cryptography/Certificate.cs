@@ -171,7 +171,7 @@ namespace Pelletra.Assweb.Core.Cryptography
         /// <param name="showThrow">Gera exceção caso o certificado seja invalido (FORCE)</param>
         public bool Validate(bool showThrow = false)
         {
-            var v = true;
+            var valid = true;
 
             try
             {
@@ -197,7 +197,7 @@ namespace Pelletra.Assweb.Core.Cryptography
             }
             catch (Exception e)
             {
-                v = false;
+                valid = false;
 
                 if (showThrow)
                 {
@@ -205,7 +205,7 @@ namespace Pelletra.Assweb.Core.Cryptography
                 }
             }
 
-            return v;
+            return valid;
         }
 
         /// <summary>
@@ -287,10 +287,10 @@ namespace Pelletra.Assweb.Core.Cryptography
         /// </summary>
         protected void Fill()
         {
-            string[] SimpleName = Data.GetNameInfo(X509NameType.SimpleName, false).Split(':');
+            string[] simpleName = Data.GetNameInfo(X509NameType.SimpleName, false).Split(':');
             Id = Data.Thumbprint;
-            Owner = SimpleName[0];
-            Document = (SimpleName.Length > 1) ? SimpleName[1] : "";
+            Owner = simpleName[0];
+            Document = (simpleName.Length > 1) ? simpleName[1] : "";
         }
 
         #endregion

@@ -7,21 +7,21 @@ namespace Pelletra.Assweb.Core.Cryptography
     {
         public static List<Certificate> Get()
         {
-            Certificate C;
+            Certificate certificate;
             X509Certificate2Collection data = GetCollection();
-            var l = new List<Certificate>();
+            var certificates = new List<Certificate>();
 
             for (var i = 0; i < data.Count; i++)
             {
-                C = new Certificate(data[i]);
+                certificate = new Certificate(data[i]);
 
-                if (C.Validate())
+                if (certificate.Validate())
                 {
-                    l.Add(C);                                   
+                    certificates.Add(certificate);                                   
                 }
             }
 
-            return l;                                            
+            return certificates;                                            
         }
 
         public static Certificate Get(string id)
@@ -34,7 +34,7 @@ namespace Pelletra.Assweb.Core.Cryptography
             }
 
             /// Encontra o certificado desejado
-            Get().ForEach(new System.Action<Certificate>(c => { certificate = (c.Id == id.Trim()) ? c : certificate; }));
+            Get().ForEach(c => { certificate = (c.Id == id.Trim()) ? c : certificate; });
 
             /// Verifica se foi encontrado
             if (certificate == null)

@@ -125,7 +125,7 @@ namespace Pelletra.Assweb.Core.Signatures
         protected void CreateSignature(iText.Signatures.PdfSigner signer)
         {
             // Configurações defatuais
-            int pagesCount = 0;
+            int maxSignatures = 0;
             float marginBorder = 10, marginPage = 4;                        // Margem do assinatura e a margen entre assinaturas
             float width = 595, height = 842;                                // Tamanho default da página, caso não consiga encontra-lo no documento
             float signatureHeight = 135, signatureWidth = 30;               // Tamanho da assinatura
@@ -143,15 +143,15 @@ namespace Pelletra.Assweb.Core.Signatures
             }
 
             // Calcula o numero maximo de assinaturas visiveis
-            pagesCount = (Convert.ToInt32((height - (marginBorder * 2)) / (signatureHeight + (marginPage / 2)))) * 2;
+            maxSignatures = (Convert.ToInt32((height - (marginBorder * 2)) / (signatureHeight + (marginPage / 2)))) * 2;
 
             #region Gera a assinatura
 
             // Altera a posição inicial caso a quantidade de assinaturas já contidas no arquivo navegem para o próximo ponto inicial
-            for (int i = 0; i < pagesCount; i++)
+            for (int i = 0; i < maxSignatures; i++)
             {
                 // Caso a quantidade de assinaturas válidas contidas no arquivo ultrapasse a metade da página, começasse a desenhar na lateral esquerda
-                if (i == (pagesCount / 2))
+                if (i == (maxSignatures / 2))
                 {
                     startX = marginBorder;
                     startY = marginBorder;
@@ -160,7 +160,7 @@ namespace Pelletra.Assweb.Core.Signatures
                 if (i == Signatures)
                 {
                     // Define a coordenada horizontal
-                    startX = i >= (pagesCount / 2) ? marginBorder : width - (signatureWidth + marginBorder);
+                    startX = i >= (maxSignatures / 2) ? marginBorder : width - (signatureWidth + marginBorder);
 
                     // Define as configurações da assinatura
                     signatureAppearance
