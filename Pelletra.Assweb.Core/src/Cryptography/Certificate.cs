@@ -45,7 +45,7 @@ namespace Pelletra.Assweb.Core.Cryptography
         public string Password { get; set; }
 
         /// <summary>
-        /// Determinapa se os dados do certificado digital poderão ser serializados  
+        /// Determina se os dados do certificado digital poderão ser serializados  
         /// </summary>
         public bool IsEncodable { get; set; }
 
@@ -249,9 +249,7 @@ namespace Pelletra.Assweb.Core.Cryptography
                             {
                                 ProviderType = currentProvider.CspKeyContainerInfo.ProviderType,
                                 ProviderName = currentProvider.CspKeyContainerInfo.ProviderName,
-                                KeyNumber = (currentProvider.CspKeyContainerInfo.KeyNumber == KeyNumber.Exchange)
-                                    ? 1
-                                    : 2,
+                                KeyNumber = (int)currentProvider.CspKeyContainerInfo.KeyNumber,
                                 KeyContainerName = currentProvider.CspKeyContainerInfo.KeyContainerName,
                                 KeyPassword = securePassword,
                                 Flags = CspProviderFlags.NoPrompt | CspProviderFlags.UseDefaultKeyContainer
@@ -265,9 +263,7 @@ namespace Pelletra.Assweb.Core.Cryptography
                             {
                                 ProviderType = currentProvider.CspKeyContainerInfo.ProviderType,
                                 ProviderName = currentProvider.CspKeyContainerInfo.ProviderName,
-                                KeyNumber = (currentProvider.CspKeyContainerInfo.KeyNumber == KeyNumber.Exchange)
-                                    ? 1
-                                    : 2,
+                                KeyNumber = (int)currentProvider.CspKeyContainerInfo.KeyNumber,
                                 KeyContainerName = currentProvider.CspKeyContainerInfo.KeyContainerName,
                                 KeyPassword = securePassword,
                                 Flags = CspProviderFlags.NoPrompt | CspProviderFlags.UseDefaultKeyContainer

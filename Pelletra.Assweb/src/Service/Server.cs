@@ -26,9 +26,7 @@ namespace Pelletra.Assweb.Service
         {
             get
             {
-                ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
-
-                return log;
+                return LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
             }
         }
 
