@@ -14,7 +14,7 @@ namespace Pelletra.Assweb.Core
             new MimeType { Extension = ".abw", Type = "application/x-abiword", Description = "Documento AbiWord" },
             new MimeType { Extension = ".arc", Type = "application/octet-stream", Description = "Archive document (multiple files embedded)" },
             new MimeType { Extension = ".avi", Type = "video/x-msvideo", Description = "Arquivo de audio e vídeo  Intercalar AVI" },
-            new MimeType { Extension = ".azw", Type = "application/vnd.amazon.ebook", Description = "Formato eBook do Amazon Descriptionle" },
+            new MimeType { Extension = ".azw", Type = "application/vnd.amazon.ebook", Description = "Formato eBook do Amazon Kindle" },
             new MimeType { Extension = ".bin", Type = "application/octet-stream", Description = "Qualquer tipo de dados binários" },
             new MimeType { Extension = ".bmp", Type = "image/bmp", Description = "Windows OS/2 Bitmap Graphics" },
             new MimeType { Extension = ".bz", Type = "application/x-bzip", Description = "Arquivo compactado  BZip" },
